@@ -171,7 +171,7 @@ public class MenuManager : MonoBehaviour {
 		if (_PausedScreen.activeSelf && Input.GetKeyDown(KeyCode.Escape))
 			PausePressed ();
 
-		if (!_LoadScreen.activeSelf && _GameScreen2.activeSelf) {
+		else if (!_LoadScreen.activeSelf && _GameScreen2.activeSelf) {
 			_LevelTimer += Time.deltaTime;
 
 			if (_TimeLabel) {
