@@ -211,10 +211,10 @@ public class Game {
 	{
 		foreach (Transform child in parent) {
 			GameObject panel = child.gameObject;
-			Button button = panel.GetComponent<Button> ();
-			Text label = panel.GetComponent<Text> ();
 			if (!panel.activeSelf)
 				continue;
+			Button button = panel.GetComponent<Button> ();
+			Text label = panel.GetComponent<Text> ();
 			if (button)
 				shown.Add ("[" + (child.childCount > 0 ? child.GetChild (0).GetComponent<Text> ().text : panel.name) + (button.interactable ? "]" : " locked]"));
 			else if (label)
