@@ -179,10 +179,13 @@ public class Game {
 			if (list.activeInHierarchy)
 				foreach (Transform child in list.transform) {
 					Button button = child.GetComponent<Button> ();
-					if (child.GetChild (0).GetComponent<Text> ().text == number && button.interactable)
+					if (Caption (child) == number && button.interactable)
 						button.onClick.Invoke ();
 				}
 	}
+
+	/// The text of a button's label.
+	public static string Caption(Transform button) => button.GetChild (0).GetComponent<Text> ().text;
 
 	/// What a player would see: the shown panels and labels, the bike, the banners, a sound, a URL.
 	public string Show()
@@ -216,7 +219,7 @@ public class Game {
 			Button button = panel.GetComponent<Button> ();
 			Text label = panel.GetComponent<Text> ();
 			if (button)
-				shown.Add ("[" + (child.childCount > 0 ? child.GetChild (0).GetComponent<Text> ().text : panel.name) + (button.interactable ? "]" : " locked]"));
+				shown.Add ("[" + (child.childCount > 0 ? Caption (child) : panel.name) + (button.interactable ? "]" : " locked]"));
 			else if (label)
 				shown.Add ("\"" + label.text + "\"");
 			else {

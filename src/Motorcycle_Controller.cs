@@ -16,11 +16,11 @@ public class Motorcycle_Controller : MonoBehaviour {
 	public bool jump;
 	public GameObject body;
 
-	float acceleration = 10f;
-	float braking = 20f;
-	float maxSpeed = 30f;
-	float leanAngle = 20f;
-	float jumpSpeed = 6f;
+	const float acceleration = 10f;
+	const float braking = 20f;
+	const float maxSpeed = 30f;
+	const float leanAngle = 20f;
+	const float jumpSpeed = 6f;
 
 	bool frozen = true;
 	float speed;

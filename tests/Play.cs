@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior (DisableTestParallelization = true)]
@@ -31,5 +30,5 @@ public abstract class Play {
 		game.Wait (5.2f);
 	}
 
-	protected static string[] Labels(GameObject list) => list.transform.Cast<Transform> ().Select (b => b.GetChild (0).GetComponent<Text> ().text).ToArray ();
+	protected static string[] Labels(GameObject list) => list.transform.Cast<Transform> ().Select (Game.Caption).ToArray ();
 }
