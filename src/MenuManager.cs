@@ -311,7 +311,7 @@ public class MenuManager : MonoBehaviour {
 	{
 		if (_RestartTimer >= 1f) {
 			RestartCourse ();
-		} else {
+		} else if (_RestartTimer >= 0f) {
 			Restart();
 		}
 
@@ -663,7 +663,7 @@ public class MenuManager : MonoBehaviour {
 		_CrashedScreen.SetActive(true);
 
 		// failcount is static and goes back to 0 on every second crash. Each second crash enables
-		// the checkpoint button and shows an ad.
+		// the checkpoint button and shows an ad, and after two finished levels the skip button.
 		failcount += 1;
 		_CrashedSubScreen.SetActive (true);
 		if(failcount == 2)
@@ -680,12 +680,12 @@ public class MenuManager : MonoBehaviour {
 
 		if(skiplvlcount == 2)
 		{
-			if(failcount == 2)
+			if(failcount == 0)
 			{
 				skiplevelbutton.SetActive(true);
 				failcount = 0;
+				skiplvlcount = 0;
 			}
-			skiplvlcount = 0;
 		}
 
 		float t = 3;
@@ -980,10 +980,12 @@ public class MenuManager : MonoBehaviour {
 	{
 		_SFXSource.PlayOneShot (_WinClip);
 		if (m1) {
-			// The effect is detached from the bike so it stays where it is. Mode 1 then shows the
-			// win screen after a 4.5 s delay. Mode 2 does not call Finished from here.
+			// The effect is detached from the bike so it stays where it is. The timer screen is
+			// hidden so the race time stops here, and the win screen follows after a 4.5 s delay.
+			// Mode 2 does not call Finished from here.
 			victoryeffects.transform.parent = null;
 			victoryeffects.SetActive (true);
+			_GameScreen2.SetActive (false);
 			StartCoroutine ("mode1Finish");
 		} 
 		else if(m2) 
@@ -1003,8 +1005,8 @@ public class MenuManager : MonoBehaviour {
 		_SFXSource.PlayOneShot (_ButtonClip);
 		m1 = true;
 		m2 = false;
-		_ModeSelect.SetActive(false);
 		LoadLevelSelect();
+		_ModeSelect.SetActive(false);
 		Env.SetActive (false);
 		_LevelSelect.SetActive(true);
 	}
@@ -1014,8 +1016,8 @@ public class MenuManager : MonoBehaviour {
 		_SFXSource.PlayOneShot (_ButtonClip);
 		m1 = false;
 		m2 = true;
-		_ModeSelect.SetActive(false);
 		LoadLevelSelect1();
+		_ModeSelect.SetActive(false);
 		Env.SetActive (true);
 		_LevelSelect1.SetActive(true);
 	}

@@ -64,7 +64,7 @@ public class JobTests : Play {
 			Assert.Equal (first == 1, MenuManager.m1);
 			Assert.Equal (first == 16, MenuManager.m2);
 			Assert.Equal (first == 16, menu.Env.activeSelf);
-			Assert.True (list.activeSelf);
+			Assert.True (list.activeSelf && !menu._ModeSelect.activeSelf);
 			Assert.Equal (Enumerable.Range (first, 15).Select (n => n.ToString ()), Labels (buttons));
 		}
 	}
@@ -204,10 +204,18 @@ public class JobTests : Play {
 		Assert.Equal (50f, Bike.transform.position.x);
 
 		menu.RestartButtonStart ();
+		menu.RestartButtonEnd ();
+		game.Frame ();
+		Assert.True (menu._LoadScreen.activeSelf);
+		game.Wait (5.2f);
+
+		menu.RestartButtonStart ();
 		game.Wait (1.1f);
+		menu.RestartButtonEnd ();
 		Assert.False (PlayerPrefs.HasKey ("CheckPoint2"));
 		Assert.True (menu._LoadScreen.activeSelf);
 		game.Wait (2.2f);
+		Assert.Single (GameObject.FindGameObjectsWithTag ("Level"));
 		Assert.Equal (0f, Bike.transform.position.x);
 	}
 
@@ -229,6 +237,19 @@ public class JobTests : Play {
 		game.Wait (2.5f);
 		Assert.True (menu.Checkpoint.interactable);
 		Assert.Equal (1, ADManager.Instance.adsAsked);
+
+		foreach (int level in new[] { 2, 3 }) {
+			menu.FinishCall ();
+			menu.LoadNextLevelButtonPress ();
+			game.Wait (5.2f);
+		}
+		menu.Crashed ();
+		game.Wait (2.5f);
+		menu.Restart ();
+		game.Wait (5.2f);
+		menu.Crashed ();
+		game.Wait (2.5f);
+		Assert.True (menu.skiplevelbutton.activeSelf);
 	}
 
 	[Fact]
@@ -237,6 +258,8 @@ public class JobTests : Play {
 		Race (1);
 		float x = Bike.transform.position.x;
 		menu.FinishedSound ();
+		float time = menu._LevelTimer;
+		string shown = menu._TimeLabel.text;
 		Assert.Same (menu._WinClip, menu._SFXSource.lastOneShot);
 		Bike.transform.position = new Vector3 (40f, 0f, 0f);
 		game.Wait (4.4f);
@@ -246,8 +269,8 @@ public class JobTests : Play {
 		game.Wait (0.2f);
 		Assert.True (menu._WinScreen.activeSelf);
 		Assert.Equal (2, PlayerPrefs.GetInt ("levelMax"));
-		Assert.Equal (menu._LevelTimer, PlayerPrefs.GetFloat ("best1"));
-		Assert.Equal ("YOUR TIME: " + menu._TimeLabel.text, menu._WinLabel.text);
+		Assert.Equal (time, PlayerPrefs.GetFloat ("best1"));
+		Assert.Equal ("YOUR TIME: " + shown, menu._WinLabel.text);
 		Assert.True (GameObject.Find ("PlayerCamera").GetComponent<CameraController> ().enabled);
 		Assert.Equal (1, ADManager.Instance.adsAsked);
 	}
