@@ -683,7 +683,6 @@ public class MenuManager : MonoBehaviour {
 			if(failcount == 0)
 			{
 				skiplevelbutton.SetActive(true);
-				failcount = 0;
 				skiplvlcount = 0;
 			}
 		}

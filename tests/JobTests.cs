@@ -242,6 +242,7 @@ public class JobTests : Play {
 			menu.FinishCall ();
 			menu.LoadNextLevelButtonPress ();
 			game.Wait (5.2f);
+			Assert.Equal ("Level " + level, menu._LevelLabel.text);
 		}
 		menu.Crashed ();
 		game.Wait (2.5f);
