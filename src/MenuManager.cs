@@ -170,7 +170,6 @@ public class MenuManager : MonoBehaviour {
 	{
 		if (_PausedScreen.activeSelf && Input.GetKeyDown(KeyCode.Escape))
 			PausePressed ();
-
 		else if (!_LoadScreen.activeSelf && _GameScreen2.activeSelf) {
 			_LevelTimer += Time.deltaTime;
 
@@ -178,7 +177,7 @@ public class MenuManager : MonoBehaviour {
 				// TimeSpan.Minutes wraps at 60 and hundredths come from Milliseconds / 10. For
 				// example, 75.456 s shows as "01:15:45".
 				System.TimeSpan t = System.TimeSpan.FromSeconds (_LevelTimer);
-				_TimeLabel.text = string.Empty + string.Format ("{0:D2}:{1:D2}:{2:D2}", t.Minutes, t.Seconds, t.Milliseconds / 10);
+				_TimeLabel.text = string.Format ("{0:D2}:{1:D2}:{2:D2}", t.Minutes, t.Seconds, t.Milliseconds / 10);
 			}
 
 			if (_FinishTransform && _PlayerTransform) {
@@ -560,7 +559,7 @@ public class MenuManager : MonoBehaviour {
 
 		// Show the starting time
 		System.TimeSpan t = System.TimeSpan.FromSeconds (_LevelTimer);
-		_TimeLabel.text = string.Empty + string.Format ("{0:D2}:{1:D2}:{2:D2}", t.Minutes, t.Seconds, t.Milliseconds / 10);
+		_TimeLabel.text = string.Format ("{0:D2}:{1:D2}:{2:D2}", t.Minutes, t.Seconds, t.Milliseconds / 10);
 
 		_Crashed = false;
 
