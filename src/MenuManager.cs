@@ -502,14 +502,13 @@ public class MenuManager : MonoBehaviour {
 		
 		// Level prefabs must be in a Resources folder and named "Level" plus the number, for
 		// example "Level17". A missing prefab gives null here.
-		GameObject level1 = Resources.Load ("Level" + levelNumber) as GameObject;
+		GameObject levelPrefab = Resources.Load ("Level" + levelNumber) as GameObject;
 		
 		yield return new WaitForSeconds(1f);
-		Instantiate (level1, Vector3.zero, Quaternion.identity);
+		Instantiate (levelPrefab, Vector3.zero, Quaternion.identity);
 		
 		GameObject startPosition = GameObject.Find ("Start");
 		
-		GameObject player;
 		// A saved checkpoint is a GameObject name, so the level must contain an object with
 		// exactly that name.
 		if (PlayerPrefs.HasKey ("CheckPoint" + _LevelNumber)) {
@@ -517,7 +516,7 @@ public class MenuManager : MonoBehaviour {
 			// The checkpoint collider is turned off so the bike, spawned 2 units above it, does
 			// not trigger the same checkpoint again.
 			checkpoint.GetComponent<Collider> ().enabled = false;
-			player = Instantiate (_MotorCyclePrefab, checkpoint.transform.position + new Vector3 (0f, 2f, 0f), Quaternion.identity) as GameObject;
+			Instantiate (_MotorCyclePrefab, checkpoint.transform.position + new Vector3 (0f, 2f, 0f), Quaternion.identity);
 
 			Bike = GameObject.Find ("MotoCS(Clone)");
 			bikebody= GameObject.Find ("MotoCS(Clone)/body");
@@ -529,7 +528,7 @@ public class MenuManager : MonoBehaviour {
 			PlayerPrefs.SetString ("CurrentCheckpoint", PlayerPrefs.GetString ("CheckPoint" + _LevelNumber));
 			PlayerPrefs.Save ();
 		} else {
-			player = Instantiate (_MotorCyclePrefab, startPosition.transform.position, Quaternion.identity) as GameObject;
+			Instantiate (_MotorCyclePrefab, startPosition.transform.position, Quaternion.identity);
 
 
 			Bike = GameObject.Find ("MotoCS(Clone)");
