@@ -133,24 +133,24 @@ namespace UnityEngine
 
 	public class Transform : Component, IEnumerable
 	{
-		Transform up;
+		Transform parentTransform;
 		internal readonly List<Transform> children = new List<Transform>();
 		internal Vector3 localPosition;
 		public Vector3 localEulerAngles;
 
 		public Vector3 position {
-			get => up ? up.position + localPosition : localPosition;
-			set => localPosition = up ? value - up.position : value;
+			get => parentTransform ? parentTransform.position + localPosition : localPosition;
+			set => localPosition = parentTransform ? value - parentTransform.position : value;
 		}
 
-		public Transform parent { get => up; set => SetParent(value, true); }
+		public Transform parent { get => parentTransform; set => SetParent(value, true); }
 
 		public void SetParent(Transform parent, bool worldPositionStays)
 		{
 			Vector3 world = position;
-			up?.children.Remove(this);
-			up = parent;
-			up?.children.Add(this);
+			parentTransform?.children.Remove(this);
+			parentTransform = parent;
+			parentTransform?.children.Add(this);
 			if (worldPositionStays)
 				position = world;
 		}
