@@ -5,9 +5,9 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// One test a job of MenuManager, played as the example plays it.
+/// One test a feature of MenuManager, played as the example plays it.
 /// </summary>
-public class JobTests : Play {
+public class MenuManagerTests : Play {
 
 	[Fact]
 	public void StartUpSetsFirstLaunchProgressAndShowsTheMainMenu()
